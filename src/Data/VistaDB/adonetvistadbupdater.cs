@@ -1,0 +1,23 @@
+using VistaDB.Provider;
+
+using Zeta.EnterpriseLibrary.Data;
+using Zeta.EnterpriseLibrary.Data.Common;
+using Zeta.EnterpriseLibrary.Data.Base;
+
+namespace WeldaZo.Data.VistaDB
+{
+	/// <summary>
+	/// Provides strongly typed ado updater for VistaDB. <see cref="AdoNetBaseUpdater{TAdoNetBaseQuerier, TAdoNetBaseParameter}"/> for more information.
+	/// </summary>
+	public class AdoNetVistaDBUpdater : AdoNetBaseUpdater<AdoNetVistaDBQuerier, VistaDBParameter>
+	{
+		/// <summary>
+		/// The querier passed in must be an AdoNetVistaDBQuerier to match the base type's
+		/// parameter.
+		/// </summary>
+		public AdoNetVistaDBUpdater(IAdoNetQuerier associatedQuerier)
+			: base(associatedQuerier)
+		{
+		}
+	}
+}

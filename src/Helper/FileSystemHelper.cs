@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using WeldaZo.Engine.Validators;
+using Zeta.EnterpriseLibrary.Common;
+
+namespace WeldaZo.Helper
+{
+    /// <summary>
+    /// Static helpers over ZetaDirectoryInfo and ZetaFileInfo used to measure backup folders.
+    /// </summary>
+    public static class FileSystemHelper
+    {
+        /// <summary>
+        /// Chooses which end of the LastWriteTime order GetFile returns.
+        /// </summary>
+        public enum DesiredFileAge
+        {
+            Newest,
+            Oldest
+        }
+
+        #region File search recursive
+
+        /// <summary>
+        /// Matches every file through the "*" pattern.
+        /// </summary>
+        public static ZetaFileInfo GetFile(string path, DesiredFileAge fileAge, bool recursive)
+        {
+            return GetFile(path, "*", fileAge, recursive);
+        }
+
+        /// <summary>
+        /// Returns the matching file with the latest or earliest LastWriteTime, or null when no
+        /// file matches in any searched folder.
+        /// </summary>
+        public static ZetaFileInfo GetFile(string path, string searchPattern, DesiredFileAge fileAge, bool recursive)
+        {
+            ZetaDirectoryInfo dir = new ZetaDirectoryInfo(path);
+
+            ZetaFileInfo currentTheFile = null;
+
+            // Find all files in the current path.
+            foreach (ZetaFileInfo file in dir.GetFiles(searchPattern))
+            {
+                switch (fileAge)
+                {
+                    case DesiredFileAge.Newest:
+                        // The strict comparison keeps the first file found on a tie, so an equal
+                        // timestamp never replaces the current pick.
+                        if (currentTheFile == null || file.LastWriteTime > currentTheFile.LastWriteTime)
+                        {
+                            currentTheFile = file;
+                        }
+                        break;
+                    case DesiredFileAge.Oldest:
+                        if (currentTheFile == null || file.LastWriteTime < currentTheFile.LastWriteTime)
+                        {
+                            currentTheFile = file;
+                        }
+                        break;
+                }
+            }
+
+            // Subfolders share currentTheFile by ref, so the pick is compared across the whole
+            // tree rather than per folder.
+            if (recursive)
+            {
+                // Recurs into all subdirectories.
+                foreach (ZetaDirectoryInfo subdir in dir.GetDirectories())
+                {
+                    GetFile(subdir, searchPattern, fileAge, ref currentTheFile);
+                }
+            }
+
+            return currentTheFile;
+        }
+
+        /// <summary>
+        /// Always descends into every subfolder and updates currentTheFile in place; the returned
+        /// value is that same reference.
+        /// </summary>
+        public static ZetaFileInfo GetFile(ZetaDirectoryInfo dir, string searchPattern, DesiredFileAge fileAge, ref ZetaFileInfo currentTheFile)
+        {
+            // Find all files in the current path.
+            foreach (ZetaFileInfo file in dir.GetFiles(searchPattern))
+            {
+                switch (fileAge)
+                {
+                    case DesiredFileAge.Newest:
+                        if (currentTheFile == null || file.LastWriteTime > currentTheFile.LastWriteTime)
+                        {
+                            currentTheFile = file;
+                        }
+                        break;
+                    case DesiredFileAge.Oldest:
+                        if (currentTheFile == null || file.LastWriteTime < currentTheFile.LastWriteTime)
+                        {
+                            currentTheFile = file;
+                        }
+                        break;
+                }
+            }
+
+            // Recurs into all subdirectories.
+            foreach (ZetaDirectoryInfo subdir in dir.GetDirectories())
+            {
+                GetFile(subdir, searchPattern, fileAge, ref currentTheFile);
+            }
+
+            return currentTheFile;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Byte count measured for one rule: whole folder, newest file, oldest file, a named file
+        /// or a pattern match. A domain not listed gives 0.
+        /// </summary>
+        public static long GetBytesCountByValidationDomain(ValidationDirectory validationDirectory, ValidationMethod validationMethod)
+        {
+            ZetaDirectoryInfo dir = new ZetaDirectoryInfo(validationDirectory.Path);
+
+            switch (validationMethod.Domain)
+            {
+                case ValidationMethod.ValidationDomainType.Directory:
+                    return GetDirectorySize(dir, true);
+                case ValidationMethod.ValidationDomainType.NewestFile:
+                    ZetaFileInfo newestFile = GetFile(validationDirectory.Path, DesiredFileAge.Newest, true);
+                    return newestFile.Length;
+                case ValidationMethod.ValidationDomainType.OldestFile:
+                    ZetaFileInfo oldestFile = GetFile(validationDirectory.Path, DesiredFileAge.Oldest, true);
+                    return oldestFile.Length;
+                case ValidationMethod.ValidationDomainType.SingleFile:
+                    // DomainName is read as a file name relative to the validation folder.
+                    ZetaFileInfo f = new ZetaFileInfo(Path.Combine(dir.FullName, validationMethod.DomainName));
+                    return f.Length;
+                case ValidationMethod.ValidationDomainType.FileGroup:
+                    // DomainName serves as the search pattern, and the oldest matching file is
+                    // measured.
+                    ZetaFileInfo f2 = GetFile(validationDirectory.Path, validationMethod.DomainName, DesiredFileAge.Oldest, true);
+                    return f2.Length;
+            }
+
+            return 0;
+        }
+
+        #region GetDirectorySize(DirectoryInfo dir, bool recursive)
+
+        /// <summary>
+        /// Sums file lengths, adding every nested folder when recursive is set; an empty folder
+        /// gives 0.
+        /// </summary>
+        public static long GetDirectorySize(ZetaDirectoryInfo dir, bool recursive)
+        {
+            long dirSize = 0;
+
+            foreach (ZetaFileInfo file in dir.GetFiles())
+            {
+                dirSize += file.Length;
+            }
+
+            if (recursive)
+            {
+                foreach (ZetaDirectoryInfo subDir in dir.GetDirectories())
+                {
+                    dirSize += GetDirectorySize(subDir, true);
+                }
+            }
+
+            return dirSize;
+        }
+
+        #endregion
+
+        #region GetPrettySizeUnit(long bytesCount)
+
+        /// <summary>
+        /// Uses the largest 1024-based unit the count reaches; below 1024 the raw integer is
+        /// printed, e.g. 512 gives "512 Bytes".
+        /// </summary>
+        public static String GetPrettySizeUnit(long bytesCount)
+        {
+            // The cast applies to the first 1024, so the whole product is computed as long.
+            if (bytesCount >= (long) 1024*1024*1024)
+            {
+                // Decimal division keeps the fraction, and {0:N} prints two decimals with the
+                // current culture's separators, e.g. 3221225472 gives "3.00 Giga bytes".
+                return String.Format("{0:N} Giga bytes", (decimal) bytesCount/(((long) 1024)*1024*1024));
+            }
+            else if (bytesCount >= (long) 1024*1024)
+            {
+                return String.Format("{0:N} Mega bytes", (decimal) bytesCount/(((long) 1024)*1024));
+            }
+            else if (bytesCount >= 1024)
+            {
+                return String.Format("{0:N} Kilo bytes", (decimal) bytesCount/((long) 1024));
+            }
+            else
+            {
+                return String.Format("{0} Bytes", bytesCount);
+            }
+        }
+
+        #endregion
+    }
+}
