@@ -59,7 +59,7 @@ namespace WeldaZo.AppHost
 				else
 				{
 					configurationFile = LogCentral.ExpandFilePathMacros(args[0]);
-					if (!File.Exists(args[0]))
+					if (!File.Exists(configurationFile))
 					{
 						throw new IOException("File not found!");
 					}

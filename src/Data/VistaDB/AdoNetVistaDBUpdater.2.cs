@@ -25,7 +25,7 @@ namespace WeldaZo.Data.VistaDB
     /// Don't CommandBuilder.GetInsertCommand!
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
-    public sealed class AdoNetVistaDBUpdater :
+    public sealed partial class AdoNetVistaDBUpdater :
         AdoNetBaseUpdater<VistaDBCommand, VistaDBConnection, VistaDBDataAdapter, VistaDBParameter>
     {
         /// <summary>

@@ -9,15 +9,7 @@ namespace WeldaZo.Data.VistaDB
 	/// <summary>
 	/// Provides strongly typed ado updater for VistaDB. <see cref="AdoNetBaseUpdater{TAdoNetBaseQuerier, TAdoNetBaseParameter}"/> for more information.
 	/// </summary>
-	public class AdoNetVistaDBUpdater : AdoNetBaseUpdater<AdoNetVistaDBQuerier, VistaDBParameter>
+	public partial class AdoNetVistaDBUpdater
 	{
-		/// <summary>
-		/// The querier passed in must be an AdoNetVistaDBQuerier to match the base type's
-		/// parameter.
-		/// </summary>
-		public AdoNetVistaDBUpdater(IAdoNetQuerier associatedQuerier)
-			: base(associatedQuerier)
-		{
-		}
 	}
 }

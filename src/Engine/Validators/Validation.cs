@@ -61,7 +61,7 @@ namespace WeldaZo.Engine.Validators
 				                              vDir.Path),
 				                true);
 			}
-			else if (di.GetFiles().Length < 0)
+			else if (di.GetFiles().Length == 0)
 			{
 				result.Details += "Directory does not contain any file!" + Environment.NewLine;
 				result.OtherErrors = true;

@@ -348,7 +348,7 @@ namespace WeldaZo.Engine.Validators
 							case WeldaZo.Engine.Validators.ValidationMethod.ValidationSignificanceLevelType.WarningLevel:
 								return "Warning";
 							default:
-								return "Successful";
+								return "Failed";
 						}
 					}
 				}
