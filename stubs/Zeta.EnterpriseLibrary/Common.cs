@@ -44,21 +44,16 @@ namespace Zeta.EnterpriseLibrary.Common
 	{
 		private readonly StringBuilder _text = new StringBuilder();
 		private readonly int _indentLevel;
-		private readonly bool _deep;
 
 		public DumpBuilder(int indentLevel, bool deep, Type type)
 		{
 			_indentLevel = indentLevel;
-			_deep = deep;
 			_text.Append(new string('\t', indentLevel)).Append(type.Name);
 		}
 
 		public void AddLine(string name, object value)
 		{
-			// A nested dumpable is written out in full only for a deep dump.
-			var dumpable = value as IDumpable;
-			_text.AppendLine().Append(new string('\t', _indentLevel + 1)).Append(name).Append(": ")
-				.Append(dumpable != null && _deep ? Environment.NewLine + dumpable.Dump(_indentLevel + 2, true) : value);
+			_text.AppendLine().Append(new string('\t', _indentLevel + 1)).Append(name).Append(": ").Append(value);
 		}
 
 		public override string ToString()
