@@ -77,6 +77,19 @@ namespace BackupValidator.Tests
 		}
 
 		[Fact]
+		public void AFileGroupMatchingNoFileFailsBothRules()
+		{
+			var age = validateOne(Rule.MaxAge, Domain.FileGroup, "*.zip", "24");
+			var size = validateOne(Rule.MinSize, Domain.FileGroup, "*.zip", "10");
+
+			Assert.False(age.SuccessfullyValidated);
+			Assert.Equal("NULL", age.DetectedValue);
+			Assert.False(size.SuccessfullyValidated);
+			Assert.Equal("0", size.DetectedValue);
+			Assert.Contains("Current size is 0 Bytes", size.Details);
+		}
+
+		[Fact]
 		public void AMissingOrEmptyFolderOrOneWithoutRulesIsAnOtherError()
 		{
 			var empty = new TempFolder();

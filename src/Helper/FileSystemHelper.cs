@@ -114,7 +114,8 @@ namespace WeldaZo.Helper
 
         /// <summary>
         /// Byte count measured for one rule: whole folder, newest file, oldest file, a named file
-        /// or a pattern match. A domain not listed gives 0.
+        /// or a pattern match. A domain not listed, or a newest, oldest or pattern file that is
+        /// not found, gives 0.
         /// </summary>
         public static long GetBytesCountByValidationDomain(ValidationDirectory validationDirectory, ValidationMethod validationMethod)
         {
@@ -126,10 +127,10 @@ namespace WeldaZo.Helper
                     return GetDirectorySize(dir, true);
                 case ValidationMethod.ValidationDomainType.NewestFile:
                     ZetaFileInfo newestFile = GetFile(validationDirectory.Path, DesiredFileAge.Newest, true);
-                    return newestFile.Length;
+                    return newestFile == null ? 0 : newestFile.Length;
                 case ValidationMethod.ValidationDomainType.OldestFile:
                     ZetaFileInfo oldestFile = GetFile(validationDirectory.Path, DesiredFileAge.Oldest, true);
-                    return oldestFile.Length;
+                    return oldestFile == null ? 0 : oldestFile.Length;
                 case ValidationMethod.ValidationDomainType.SingleFile:
                     // DomainName is read as a file name relative to the validation folder.
                     ZetaFileInfo f = new ZetaFileInfo(Path.Combine(dir.FullName, validationMethod.DomainName));
@@ -138,7 +139,7 @@ namespace WeldaZo.Helper
                     // DomainName serves as the search pattern, and the oldest matching file is
                     // measured.
                     ZetaFileInfo f2 = GetFile(validationDirectory.Path, validationMethod.DomainName, DesiredFileAge.Oldest, true);
-                    return f2.Length;
+                    return f2 == null ? 0 : f2.Length;
             }
 
             return 0;
