@@ -7,7 +7,7 @@ using Zeta.EnterpriseLibrary.Data.Base;
 namespace WeldaZo.Data.VistaDB
 {
 	/// <summary>
-	/// Provides strongly typed ado updater for VistaDB. <see cref="AdoNetBaseUpdater{TAdoNetBaseQuerier, TAdoNetBaseParameter}"/> for more information.
+	/// Provides strongly typed ado updater for VistaDB. <see cref="AdoNetBaseUpdater{TCommand, TConnection, TDataAdapter, TParameter}"/> for more information.
 	/// </summary>
 	public partial class AdoNetVistaDBUpdater
 	{
