@@ -41,7 +41,12 @@ namespace BackupValidator.Tests
 		[Fact]
 		public void ValidatesEachFolderOfTheConfigurationGivenWithAMacro()
 		{
-			var output = ProgramRun.Start("%BACKUPVALIDATOR_TEST_FOLDER%/configuration.xml");
+			string output;
+			// Another reader sharing the file for reading only: the configuration is only read.
+			using (new FileStream(Path.Combine(_folder.Path, "configuration.xml"), FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				output = ProgramRun.Start("%BACKUPVALIDATOR_TEST_FOLDER%/configuration.xml");
+			}
 
 			Assert.Contains("Validation will be executed. 2 directories to validate.", output);
 			Assert.Contains("Validating 'Good'", output);

@@ -438,8 +438,10 @@ namespace WeldaZo.Data.VistaDB
             }
             catch (Exception exc)
             {
-                // Rethrown with "throw;" after tracing, keeping the original stack.
+                // Traced, the connection opened above closed again, and rethrown with "throw;",
+                // keeping the original stack.
                 AdoNetVistaDBQuerier.TraceSqlError(_command, exc);
+                Connection.Close();
                 throw;
             }
 

@@ -115,7 +115,7 @@ namespace WeldaZo.Engine.Validators
 					Logger.LogError(string.Format("Error validating. Specified validation method type '{0}' is invalid.",
 					                vMethod.Type),
 					                true);
-					result.Details += "Specified validation method type '{0}' is invalid." + Environment.NewLine;
+					result.Details += string.Format("Specified validation method type '{0}' is invalid.", vMethod.Type) + Environment.NewLine;
 					result.SuccessfullyValidated = false;
 					return result;
 			}
@@ -176,7 +176,7 @@ namespace WeldaZo.Engine.Validators
 					Logger.LogError(string.Format("Error validating. Specified validation domain '{0}' is invalid.",
 									vMethod.Domain),
 									true);
-					result.Details += "Specified validation method domain '{0}' is invalid." + Environment.NewLine;
+					result.Details += string.Format("Specified validation method domain '{0}' is invalid.", vMethod.Domain) + Environment.NewLine;
 					result.SuccessfullyValidated = false;
 					return result;
 			}
@@ -253,7 +253,7 @@ namespace WeldaZo.Engine.Validators
 					else
 					{
 						result.SuccessfullyValidated = false;
-						Logger.LogError(string.Format(@"Validation failed. File '{0}\\{1}' does not exist.", vDir.Path, vMethod.DomainName), true);
+						Logger.LogError(string.Format(@"Validation failed. File '{0}\{1}' does not exist.", vDir.Path, vMethod.DomainName), true);
 						result.Details += string.Format(@"Validation failed. File '{0}\{1}' does not exist.", vDir.Path, vMethod.DomainName) + Environment.NewLine;
 					}
 

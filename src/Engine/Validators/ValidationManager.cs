@@ -32,7 +32,7 @@ namespace WeldaZo.Engine.Validators
 			// A null, empty or missing file name throws instead of leaving Current unchanged.
 			if (string.IsNullOrEmpty(fileName) == false && File.Exists(fileName))
 			{
-				using (var randomStream = new FileStream(fileName, FileMode.Open))
+				using (var randomStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 				{
 					var fromObject = new XmlSerializer(typeof(ValidationManager));
 
@@ -59,8 +59,7 @@ namespace WeldaZo.Engine.Validators
 				// Current was assigned earlier.
 				if (_currentValidationManager == null)
 				{
-					_currentValidationManager = new ValidationManager();
-					_currentValidationManager.Load();
+					new ValidationManager().Load();
 				}
 
 				return _currentValidationManager;
