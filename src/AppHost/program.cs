@@ -66,12 +66,12 @@ namespace WeldaZo.AppHost
 				}
 
 				// Load stores the deserialized configuration in the static Current, which is why
-				// validation reads Current rather than qmgr.
-				var qmgr = new WeldaZo.Engine.Validators.ValidationManager()
+				// validation reads Current rather than validationManager.
+				var validationManager = new WeldaZo.Engine.Validators.ValidationManager()
 				{
 					ConfigurationFile = configurationFile
 				};
-				qmgr.Load();
+				validationManager.Load();
 
 				var results = WeldaZo.Engine.Validators.Validation.Validate(WeldaZo.Engine.Validators.ValidationManager.Current);
 				WeldaZo.Engine.Analyzer.Analyze(results);

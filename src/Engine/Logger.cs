@@ -9,45 +9,45 @@ namespace WeldaZo.Engine
     public static class Logger
     {
         /// <summary>
-        /// toCosole2 controls only the console echo; the central log always gets the entry.
+        /// toConsole controls only the console echo; the central log always gets the entry.
         /// </summary>
-        public static void LogInfo(string text, bool toCosole2)
+        public static void LogInfo(string text, bool toConsole)
         {
             LogCentral.Current.LogInfo(text);
-            if (toCosole2) Console.WriteLine(text);
+            if (toConsole) Console.WriteLine(text);
         }
 
         /// <summary>
         /// The exception goes only to the central log; the console shows the text alone.
         /// </summary>
-        public static void LogInfo(string text, Exception t, bool toCosole2)
+        public static void LogInfo(string text, Exception exception, bool toConsole)
         {
-            LogCentral.Current.LogInfo(text, t);
-            if (toCosole2) Console.WriteLine(text);
+            LogCentral.Current.LogInfo(text, exception);
+            if (toConsole) Console.WriteLine(text);
         }
 
-        public static void LogWarn(string text, bool toCosole2)
+        public static void LogWarn(string text, bool toConsole)
         {
             LogCentral.Current.LogWarn(text);
-            if (toCosole2) Console.WriteLine(text);
+            if (toConsole) Console.WriteLine(text);
         }
 
-        public static void LogWarn(string text, Exception t, bool toCosole2)
+        public static void LogWarn(string text, Exception exception, bool toConsole)
         {
-            LogCentral.Current.LogWarn(text, t);
-            if (toCosole2) Console.WriteLine(text);
+            LogCentral.Current.LogWarn(text, exception);
+            if (toConsole) Console.WriteLine(text);
         }
 
-        public static void LogError(string text, bool toCosole2)
+        public static void LogError(string text, bool toConsole)
         {
             LogCentral.Current.LogError(text);
-            if (toCosole2) Console.WriteLine(text);
+            if (toConsole) Console.WriteLine(text);
         }
 
-        public static void LogError(string text, Exception t, bool toCosole2)
+        public static void LogError(string text, Exception exception, bool toConsole)
         {
-            LogCentral.Current.LogError(text, t);
-            if (toCosole2) Console.WriteLine(text);
+            LogCentral.Current.LogError(text, exception);
+            if (toConsole) Console.WriteLine(text);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace WeldaZo.Helper
         {
             ZetaDirectoryInfo dir = new ZetaDirectoryInfo(path);
 
-            ZetaFileInfo currentTheFile = null;
+            ZetaFileInfo currentFile = null;
 
             // Find all files in the current path.
             foreach (ZetaFileInfo file in dir.GetFiles(searchPattern))
@@ -47,39 +47,39 @@ namespace WeldaZo.Helper
                     case DesiredFileAge.Newest:
                         // The strict comparison keeps the first file found on a tie, so an equal
                         // timestamp never replaces the current pick.
-                        if (currentTheFile == null || file.LastWriteTime > currentTheFile.LastWriteTime)
+                        if (currentFile == null || file.LastWriteTime > currentFile.LastWriteTime)
                         {
-                            currentTheFile = file;
+                            currentFile = file;
                         }
                         break;
                     case DesiredFileAge.Oldest:
-                        if (currentTheFile == null || file.LastWriteTime < currentTheFile.LastWriteTime)
+                        if (currentFile == null || file.LastWriteTime < currentFile.LastWriteTime)
                         {
-                            currentTheFile = file;
+                            currentFile = file;
                         }
                         break;
                 }
             }
 
-            // Subfolders share currentTheFile by ref, so the pick is compared across the whole
+            // Subfolders share currentFile by ref, so the pick is compared across the whole
             // tree rather than per folder.
             if (recursive)
             {
                 // Recurs into all subdirectories.
                 foreach (ZetaDirectoryInfo subdir in dir.GetDirectories())
                 {
-                    GetFile(subdir, searchPattern, fileAge, ref currentTheFile);
+                    GetFile(subdir, searchPattern, fileAge, ref currentFile);
                 }
             }
 
-            return currentTheFile;
+            return currentFile;
         }
 
         /// <summary>
-        /// Always descends into every subfolder and updates currentTheFile in place; the returned
+        /// Always descends into every subfolder and updates currentFile in place; the returned
         /// value is that same reference.
         /// </summary>
-        public static ZetaFileInfo GetFile(ZetaDirectoryInfo dir, string searchPattern, DesiredFileAge fileAge, ref ZetaFileInfo currentTheFile)
+        public static ZetaFileInfo GetFile(ZetaDirectoryInfo dir, string searchPattern, DesiredFileAge fileAge, ref ZetaFileInfo currentFile)
         {
             // Find all files in the current path.
             foreach (ZetaFileInfo file in dir.GetFiles(searchPattern))
@@ -87,15 +87,15 @@ namespace WeldaZo.Helper
                 switch (fileAge)
                 {
                     case DesiredFileAge.Newest:
-                        if (currentTheFile == null || file.LastWriteTime > currentTheFile.LastWriteTime)
+                        if (currentFile == null || file.LastWriteTime > currentFile.LastWriteTime)
                         {
-                            currentTheFile = file;
+                            currentFile = file;
                         }
                         break;
                     case DesiredFileAge.Oldest:
-                        if (currentTheFile == null || file.LastWriteTime < currentTheFile.LastWriteTime)
+                        if (currentFile == null || file.LastWriteTime < currentFile.LastWriteTime)
                         {
-                            currentTheFile = file;
+                            currentFile = file;
                         }
                         break;
                 }
@@ -104,10 +104,10 @@ namespace WeldaZo.Helper
             // Recurs into all subdirectories.
             foreach (ZetaDirectoryInfo subdir in dir.GetDirectories())
             {
-                GetFile(subdir, searchPattern, fileAge, ref currentTheFile);
+                GetFile(subdir, searchPattern, fileAge, ref currentFile);
             }
 
-            return currentTheFile;
+            return currentFile;
         }
 
         #endregion
@@ -133,13 +133,13 @@ namespace WeldaZo.Helper
                     return oldestFile == null ? 0 : oldestFile.Length;
                 case ValidationMethod.ValidationDomainType.SingleFile:
                     // DomainName is read as a file name relative to the validation folder.
-                    ZetaFileInfo f = new ZetaFileInfo(Path.Combine(dir.FullName, validationMethod.DomainName));
-                    return f.Length;
+                    ZetaFileInfo singleFile = new ZetaFileInfo(Path.Combine(dir.FullName, validationMethod.DomainName));
+                    return singleFile.Length;
                 case ValidationMethod.ValidationDomainType.FileGroup:
                     // DomainName serves as the search pattern, and the oldest matching file is
                     // measured.
-                    ZetaFileInfo f2 = GetFile(validationDirectory.Path, validationMethod.DomainName, DesiredFileAge.Oldest, true);
-                    return f2 == null ? 0 : f2.Length;
+                    ZetaFileInfo groupFile = GetFile(validationDirectory.Path, validationMethod.DomainName, DesiredFileAge.Oldest, true);
+                    return groupFile == null ? 0 : groupFile.Length;
             }
 
             return 0;

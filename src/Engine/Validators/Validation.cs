@@ -154,16 +154,16 @@ namespace WeldaZo.Engine.Validators
 				case ValidationMethod.ValidationDomainType.SingleFile:
 					Logger.LogInfo(string.Format("Validating with domain 'SingleFile'."), true);
 					// The path is built with a backslash separator.
-					var s = string.Format(@"{0}\{1}", vDir.Path, vMethod.DomainName);
-					if (Helper.ZetaIOHelper.FileExists(s))
+					var filePath = string.Format(@"{0}\{1}", vDir.Path, vMethod.DomainName);
+					if (Helper.ZetaIOHelper.FileExists(filePath))
 					{
-						fi = new WeldaZo.Helper.ZetaFileInfo(s);
+						fi = new WeldaZo.Helper.ZetaFileInfo(filePath);
 					}
 					else
 					{
 						result.SuccessfullyValidated = false;
-						Logger.LogError(string.Format("Validation failed. File '{0}' does not exist.", s), true);
-						result.Details += string.Format("Validation failed. File '{0}' does not exist.", s) + Environment.NewLine;
+						Logger.LogError(string.Format("Validation failed. File '{0}' does not exist.", filePath), true);
+						result.Details += string.Format("Validation failed. File '{0}' does not exist.", filePath) + Environment.NewLine;
 					}
 					break;
 
@@ -238,7 +238,7 @@ namespace WeldaZo.Engine.Validators
 
 			// This starts at zero, so a missing single file is compared as 0 bytes and fails
 			// unless the minimum is 0 or less.
-			long s = 0;
+			long size = 0;
 
 			switch (vMethod.Domain)
 			{
@@ -248,7 +248,7 @@ namespace WeldaZo.Engine.Validators
 					var filePath = Path.Combine(vDir.Path, vMethod.DomainName);
 					if (Helper.ZetaIOHelper.FileExists(filePath))
 					{
-						s = Helper.FileSystemHelper.GetBytesCountByValidationDomain(vDir, vMethod);
+						size = Helper.FileSystemHelper.GetBytesCountByValidationDomain(vDir, vMethod);
 					}
 					else
 					{
@@ -261,13 +261,13 @@ namespace WeldaZo.Engine.Validators
 
 				default:
 					// normal code for retrieving FS size...
-					s = Helper.FileSystemHelper.GetBytesCountByValidationDomain(vDir, vMethod);
+					size = Helper.FileSystemHelper.GetBytesCountByValidationDomain(vDir, vMethod);
 					break;
 			}
 
 			// The minimum is inclusive. A Value of 1048576 passes for a size of exactly 1048576
 			// bytes.
-			if (s >= ConvertHelper.ToInt64(vMethod.Value))
+			if (size >= ConvertHelper.ToInt64(vMethod.Value))
 			{
 				result.SuccessfullyValidated = true;
 			}
@@ -276,7 +276,7 @@ namespace WeldaZo.Engine.Validators
 				result.SuccessfullyValidated = false;
 			}
 
-			result.DetectedValue = s.ToString();
+			result.DetectedValue = size.ToString();
 
 			if (result.SuccessfullyValidated)
 			{
@@ -286,10 +286,10 @@ namespace WeldaZo.Engine.Validators
 			else
 			{
 				Logger.LogError(
-					string.Format("Validation failed. Current size is {0}. Should be at least {1}.", Helper.FileSystemHelper.GetPrettySizeUnit(s),
+					string.Format("Validation failed. Current size is {0}. Should be at least {1}.", Helper.FileSystemHelper.GetPrettySizeUnit(size),
 					Helper.FileSystemHelper.GetPrettySizeUnit(ConvertHelper.ToInt64(vMethod.Value))), true);
 				result.Details +=
-					string.Format("Validation failed. Current size is {0}. Should be at least {1}.", Helper.FileSystemHelper.GetPrettySizeUnit(s),
+					string.Format("Validation failed. Current size is {0}. Should be at least {1}.", Helper.FileSystemHelper.GetPrettySizeUnit(size),
 					Helper.FileSystemHelper.GetPrettySizeUnit(ConvertHelper.ToInt64(vMethod.Value))) + Environment.NewLine;
 			}
 

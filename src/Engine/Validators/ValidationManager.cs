@@ -32,16 +32,16 @@ namespace WeldaZo.Engine.Validators
 			// A null, empty or missing file name throws instead of leaving Current unchanged.
 			if (string.IsNullOrEmpty(fileName) == false && File.Exists(fileName))
 			{
-				using (var randomStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+				using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 				{
-					var fromObject = new XmlSerializer(typeof(ValidationManager));
+					var serializer = new XmlSerializer(typeof(ValidationManager));
 
 					// DTDs are prohibited and no resolver is set, so the XML cannot pull in
 					// external entities or files.
 					var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-					using (var reader = XmlReader.Create(randomStream, readerSettings))
+					using (var reader = XmlReader.Create(fileStream, readerSettings))
 					{
-						_currentValidationManager = (ValidationManager)fromObject.Deserialize(reader);
+						_currentValidationManager = (ValidationManager)serializer.Deserialize(reader);
 					}
 				}
 			}
