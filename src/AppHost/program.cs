@@ -139,11 +139,10 @@ namespace WeldaZo.AppHost
 			                               ConvertHelper.ToInt32(ConfigurationManager.AppSettings["dataCache.MaximumObjectsInCacheBeforeScavening"], 1000),
 			                               ConvertHelper.ToInt32(ConfigurationManager.AppSettings["dataCache.ObjectsToRemoveWhenScavening"], 100));
 
-			var connStr = connectionString;
-			var connectionStringInfo = new Data.FennonorConnectionStringInfo(connStr);
+			var connectionStringInfo = new Data.FennonorConnectionStringInfo(connectionString);
 			DataQuerier = connectionStringInfo.CreateQuerierInstance();
 			DataQuerier.Initialize(CacheManager);
-			DataQuerier.ConnectionString = Program.connectionString;
+			DataQuerier.ConnectionString = connectionString;
 
 			DataUpdaterInfo = new AdoNetUpdaterInformation(false);
 

@@ -27,7 +27,7 @@ namespace WeldaZo.Data
 			// name containing "vistadb" in any letter case.
 			if( string.IsNullOrEmpty( base.ConnectionString.ProviderName ) == true || base.ConnectionString.ProviderName.ToLowerInvariant().Contains( "vistadb" ) == true )
 			{
-				return new WeldaZo.Data.VistaDB .AdoNetVistaDBQuerier();
+				return new WeldaZo.Data.VistaDB.AdoNetVistaDBQuerier();
 			}			
 			else
 			{

@@ -181,20 +181,19 @@ namespace WeldaZo.Helper
         /// </summary>
         public static String GetPrettySizeUnit(long bytesCount)
         {
-            // The cast applies to the first 1024, so the whole product is computed as long.
-            if (bytesCount >= (long) 1024*1024*1024)
+            if (bytesCount >= 1024*1024*1024)
             {
                 // Decimal division keeps the fraction, and {0:N} prints two decimals with the
                 // current culture's separators, e.g. 3221225472 gives "3.00 Giga bytes".
-                return String.Format("{0:N} Giga bytes", (decimal) bytesCount/(((long) 1024)*1024*1024));
+                return String.Format("{0:N} Giga bytes", (decimal) bytesCount/(1024*1024*1024));
             }
-            else if (bytesCount >= (long) 1024*1024)
+            else if (bytesCount >= 1024*1024)
             {
-                return String.Format("{0:N} Mega bytes", (decimal) bytesCount/(((long) 1024)*1024));
+                return String.Format("{0:N} Mega bytes", (decimal) bytesCount/(1024*1024));
             }
             else if (bytesCount >= 1024)
             {
-                return String.Format("{0:N} Kilo bytes", (decimal) bytesCount/((long) 1024));
+                return String.Format("{0:N} Kilo bytes", (decimal) bytesCount/1024);
             }
             else
             {

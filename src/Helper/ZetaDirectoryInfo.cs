@@ -19,8 +19,7 @@ namespace WeldaZo.Helper
         {
             get
             {
-                var exists = ZetaIOHelper.DirectoryExists(_path);
-                return exists;
+                return ZetaIOHelper.DirectoryExists(_path);
             }
         }
         public string FullName
@@ -29,14 +28,12 @@ namespace WeldaZo.Helper
         }
         public ZetaFileInfo[] GetFiles()
         {
-            var files = ZetaIOHelper.GetFiles(_path);
-            return files;
+            return ZetaIOHelper.GetFiles(_path);
         }
 
         public ZetaFileInfo[] GetFiles(string pattern)
         {
-            var files = ZetaIOHelper.GetFiles(_path, pattern);
-            return files;
+            return ZetaIOHelper.GetFiles(_path, pattern);
         }
 
         public ZetaDirectoryInfo[] GetDirectories()

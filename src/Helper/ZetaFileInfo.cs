@@ -23,8 +23,7 @@ namespace WeldaZo.Helper
         {
             get
             {
-                var lastModified = ZetaIOHelper.GetFileLastWriteTime(_path);
-                return lastModified;
+                return ZetaIOHelper.GetFileLastWriteTime(_path);
             }
         }
         public string FullName
@@ -34,8 +33,7 @@ namespace WeldaZo.Helper
         public long Length {
             get
             {
-                var length = ZetaIOHelper.GetFileLength(_path);
-                return length;
+                return ZetaIOHelper.GetFileLength(_path);
             }
         }
     }

@@ -349,8 +349,7 @@ namespace WeldaZo.Data.VistaDB
                 
                 // The builder derives insert, update and delete commands from the adapter's select
                 // text, which is why the class summary says not to call GetInsertCommand directly.
-                var cb = new VistaDBCommandBuilder((VistaDBDataAdapter)DataAdapter);
-                CommandBuilder = cb;
+                CommandBuilder = new VistaDBCommandBuilder((VistaDBDataAdapter)DataAdapter);
                 // Runs after CommandBuilder is assigned so the settings reach this builder.
                 ApplySettingsToCommandBuilder();
 
@@ -423,8 +422,7 @@ namespace WeldaZo.Data.VistaDB
             ((VistaDBDataAdapter)DataAdapter).RowUpdating += dataAdapter_RowUpdating;
             ((VistaDBDataAdapter)DataAdapter).RowUpdated += dataAdapter_RowUpdated;
 
-            var cb = new VistaDBCommandBuilder((VistaDBDataAdapter)DataAdapter);
-            CommandBuilder = cb;
+            CommandBuilder = new VistaDBCommandBuilder((VistaDBDataAdapter)DataAdapter);
             ApplySettingsToCommandBuilder();
 
 
